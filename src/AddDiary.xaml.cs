@@ -32,6 +32,7 @@ namespace MoodDiary
                 type = "edit";
                 strID = this.NavigationContext.QueryString["ID"];
                 MoodDiary.Entity.Diary diary = dataAccess.GetByID(Guid.Parse(strID));
+                dpDateTime.Value = diary.DateTime;
                 txtWeather.Text = diary.Weather;
                 txtContent.Text = diary.Content;
                 txtMood.Text = diary.Mood;
