@@ -27,8 +27,10 @@ namespace MoodDiary
         private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
         {
             // Only the presence of the "type" key is checked, not its value. In that case "ID"
-            // must also be present and must parse as a Guid, or this throws.
-            if (this.NavigationContext.QueryString.ContainsKey("type")) {
+            // must also be present and must parse as a Guid, or this throws. The entry is read
+            // once: Loaded fires again on return from the date picker's page, and must not
+            // overwrite what was typed or picked since.
+            if (type != "edit" && this.NavigationContext.QueryString.ContainsKey("type")) {
                 type = "edit";
                 strID = this.NavigationContext.QueryString["ID"];
                 MoodDiary.Entity.Diary diary = dataAccess.GetByID(Guid.Parse(strID));
