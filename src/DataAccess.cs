@@ -101,7 +101,7 @@ namespace MoodDiary
                     diarys.Add(diary);
 
                     userFile.DeleteFile("DiaryData.xml");
-                    using (IsolatedStorageFileStream readStream =userFile.OpenFile("DiaryData.xml",FileMode.Create,FileAccess.Write))
+                    using (IsolatedStorageFileStream writeStream =userFile.OpenFile("DiaryData.xml",FileMode.Create,FileAccess.Write))
                     {
                         // The file is written in list order, with the new entry last. Reads always
                         // re-sort by date, so the order inside the file does not matter.
@@ -114,13 +114,13 @@ namespace MoodDiary
                                                                                 new XElement("Weather", diaryTemp.Weather),
                                                                                 new XElement("Content", diaryTemp.Content)));
                         }
-                        xdoc.Save(readStream);
+                        xdoc.Save(writeStream);
                     }
 
                 }
                 else {
                     // The first entry creates the file with the same root and element layout.
-                    using (IsolatedStorageFileStream readStream = userFile.OpenFile("DiaryData.xml", FileMode.Create, FileAccess.Write))
+                    using (IsolatedStorageFileStream writeStream = userFile.OpenFile("DiaryData.xml", FileMode.Create, FileAccess.Write))
                     {
                         XElement xele = new XElement("MoodDiary", new XElement("Diary", new XElement("ID", diary.ID),
                                                                                 new XElement("Mood", diary.Mood),
@@ -128,7 +128,7 @@ namespace MoodDiary
                                                                                 new XElement("Weather", diary.Weather),
                                                                                 new XElement("Content", diary.Content)));
                         XDocument xdoc = new XDocument(new XDeclaration("1.0", "utf-8", "yes"), xele);
-                        xdoc.Save(readStream);
+                        xdoc.Save(writeStream);
                     }
                 }
             }
@@ -156,7 +156,7 @@ namespace MoodDiary
                     }
 
                     userFile.DeleteFile("DiaryData.xml");
-                    using (IsolatedStorageFileStream readStream = userFile.OpenFile("DiaryData.xml", FileMode.Create, FileAccess.Write))
+                    using (IsolatedStorageFileStream writeStream = userFile.OpenFile("DiaryData.xml", FileMode.Create, FileAccess.Write))
                     {
                         XDocument xdoc = new XDocument(new XDeclaration("1.0", "utf-8", "yes"), new XElement("MoodDiary"));
                         foreach (MoodDiary.Entity.Diary diaryTemp in tempdiarys)
@@ -167,7 +167,7 @@ namespace MoodDiary
                                                                                 new XElement("Weather", diaryTemp.Weather),
                                                                                 new XElement("Content", diaryTemp.Content)));
                         }
-                        xdoc.Save(readStream);
+                        xdoc.Save(writeStream);
                     }
 
                 }
@@ -186,7 +186,7 @@ namespace MoodDiary
                 {
                     var diarys = GetAllDiary();
                     userFile.DeleteFile("DiaryData.xml");
-                    using (IsolatedStorageFileStream readStream = userFile.OpenFile("DiaryData.xml", FileMode.Create, FileAccess.Write))
+                    using (IsolatedStorageFileStream writeStream = userFile.OpenFile("DiaryData.xml", FileMode.Create, FileAccess.Write))
                     {
                         XDocument xdoc = new XDocument(new XDeclaration("1.0", "utf-8", "yes"), new XElement("MoodDiary"));
                         foreach (MoodDiary.Entity.Diary diaryTemp in diarys){
@@ -209,7 +209,7 @@ namespace MoodDiary
                                                                                         new XElement("Content", diaryTemp.Content)));
                             }
                         }
-                        xdoc.Save(readStream);
+                        xdoc.Save(writeStream);
                     }
 
                 }
