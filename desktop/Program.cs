@@ -39,8 +39,8 @@ namespace MoodDiary {
     }
 
     static void ShowOther() {
-      // Found by window title, so this must match MainForm.WindowTitle.
-      var h = FindWindow(null, "Mood Diary");
+      // The running window is found by its title.
+      var h = FindWindow(null, MainForm.WindowTitle);
       if (h == IntPtr.Zero) return;
       ShowWindow(h, 9); // SW_RESTORE
       SetForegroundWindow(h);
