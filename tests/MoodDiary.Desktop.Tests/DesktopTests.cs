@@ -9,7 +9,7 @@ using Microsoft.Web.WebView2.WinForms;
 using Xunit;
 
 namespace MoodDiary.Tests {
-  // The desktop program's jobs, on the WebView2 stand-in. Program.DataDir is read once, so
+  // What the desktop program does, on the WebView2 stand-in. Program.DataDir is read once, so
   // MOODDIARY_DATA names one temporary folder for the whole run, before Program is first used.
   public class DesktopTests {
     static readonly string WindowFile;
